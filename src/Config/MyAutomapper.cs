@@ -11,8 +11,12 @@ namespace Apimanager_backend.Config
             CreateMap<User, UserInfoDto>();
             CreateMap<CreateUserDto, User>()
                 .ForMember(dest => dest.PassHash, opt => opt.MapFrom(src => src.Password));
+            CreateMap<RegisterRequestDto, User>()
+                .ForMember(dest => dest.PassHash, opt => opt.MapFrom(src => src.Password));
+            CreateMap<AdminUpdateUserDto, User>();
             CreateMap<Api, ApiInfoDto>();
             CreateMap<CreateApiInfo, Api>();
+            CreateMap<UpdateApiDto, Api>();
             CreateMap<Apipackage, PackageInfoDto>();
             CreateMap<AddPackageDto, Apipackage>();
         }

@@ -1,5 +1,5 @@
 using Apimanager_backend.Config.CustomException;
-using Apimanager_backend.DataAbstractLayer;
+using Apimanager_backend.Data;
 using Apimanager_backend.Dtos;
 using Apimanager_backend.Models;
 using AutoMapper;
@@ -21,11 +21,11 @@ public interface IAdminService
 
 public class AdminService: IAdminService
 {
-    private readonly ApimanagerDbContext _dbContext;
+    private readonly ApiContext _dbContext;
     private readonly IMapper _mapper;
     private readonly ISystemConfigService _systemConfigService;
 
-    public AdminService(ApimanagerDbContext dbContext, IMapper mapper, ISystemConfigService systemConfigService)
+    public AdminService(ApiContext dbContext, IMapper mapper, ISystemConfigService systemConfigService)
     {
         _dbContext = dbContext;
         _mapper = mapper;

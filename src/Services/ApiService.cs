@@ -1,5 +1,5 @@
 using Apimanager_backend.Config.CustomException;
-using Apimanager_backend.DataAbstractLayer;
+using Apimanager_backend.Data;
 using Apimanager_backend.Dtos;
 using Apimanager_backend.Models;
 using AutoMapper;
@@ -21,10 +21,10 @@ public interface IApiService
 
 public class ApiService: IApiService
 {
-    private readonly ApimanagerDbContext _dbContext;
+    private readonly ApiContext _dbContext;
     private readonly IMapper _mapper;
     
-    public ApiService(ApimanagerDbContext dbContext, IMapper mapper)
+    public ApiService(ApiContext dbContext, IMapper mapper)
     {
         _dbContext = dbContext;
         _mapper = mapper;
@@ -32,7 +32,7 @@ public class ApiService: IApiService
     
     public async Task<ApiInfoDto> GetApiInfoAsync(int apiId)
     {
-        var api = await _dbContext.Apis.Include(i => i.ApiParameterEntities)
+        var api = await _dbContext.Apis.Include(i => i.ApiRequestExamples)
             .FirstOrDefaultAsync(api => api.Id == apiId);
         
         if(api == null)
@@ -43,7 +43,7 @@ public class ApiService: IApiService
 
     public async Task<ApiInfoDto> AddApiAsync(CreateApiInfo dto)
     {
-        var api = _mapper.Map<ApiEntity>(dto);
+        var api = _mapper.Map<Api>(dto);
         await _dbContext.AddAsync(api);
         await _dbContext.SaveChangesAsync();
         var apiInfo = _mapper.Map<ApiInfoDto>(api);
@@ -58,7 +58,7 @@ public class ApiService: IApiService
 
     public async Task<ApiInfoDto> UpdateApiAsync(int apiId, UpdateApiDto dto)
     {
-        var api = await _dbContext.Apis.Include(i => i.ApiParameterEntities)
+        var api = await _dbContext.Apis.Include(i => i.ApiRequestExamples)
             .FirstOrDefaultAsync(api => api.Id == apiId) ?? throw new ApiNotFoundException();
         
         _mapper.Map(dto, api);

@@ -1,5 +1,5 @@
 using Apimanager_backend.Config.CustomException;
-using Apimanager_backend.DataAbstractLayer;
+using Apimanager_backend.Data;
 using Apimanager_backend.Dtos;
 using Apimanager_backend.Models;
 using AutoMapper;
@@ -16,14 +16,14 @@ public interface IAuthService
 
 public class AuthService: IAuthService
 {
-    private readonly ApimanagerDbContext _dbContext;
+    private readonly ApiContext _dbContext;
     private readonly IMapper _mapper;
     private readonly ISystemConfigService _systemConfigService;
     private readonly IUserService _userService;
     private readonly IEmailService _emailService;
     
     
-    public AuthService(ApimanagerDbContext dbContext, IMapper mapper, ISystemConfigService systemConfigService, IUserService userService, IEmailService emailService)
+    public AuthService(ApiContext dbContext, IMapper mapper, ISystemConfigService systemConfigService, IUserService userService, IEmailService emailService)
     {
         _dbContext = dbContext;
         _mapper = mapper;
@@ -39,7 +39,7 @@ public class AuthService: IAuthService
         if (exist is null)
             throw new UserNotFoundException();
 
-        if (exist.PasswordHash != password)
+        if (exist.PassHash != password)
             throw new PasswordIncorrectException();
 
         return _mapper.Map<UserInfoDto>(exist);

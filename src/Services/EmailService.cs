@@ -10,24 +10,31 @@ public interface IEmailService
 
 public class EmailService: IEmailService
 {
+    private readonly IConfigurationSection settings;
+
+    public EmailService(IConfiguration configuration)
+    {
+        settings = configuration.GetSection("EmailSettings");
+    }
+
     public async Task SendEmailAsync(string toEmail, string subject, string body)
     {
         try
         {
             var email = new MailMessage();
             email.To.Add(new MailAddress(toEmail));
-            email.From = new MailAddress("noreply@mailer.example");
+            email.From = new MailAddress(settings["From"]!);
             email.Subject = subject;
             email.Body = body;
         
             using (var smtpClient = new SmtpClient())
             {
                 smtpClient.UseDefaultCredentials = false;  // 禁用系统默认凭据
-                smtpClient.Credentials = new NetworkCredential("noreply@mailer.example", "<SMTP_PASSWORD>");
-                smtpClient.Host = "smtp-mail.outlook.com"; // 邮件服务器
-                smtpClient.Port = 587; 
+                smtpClient.Credentials = new NetworkCredential(settings["UserName"], settings["Password"]);
+                smtpClient.Host = settings["Host"]; // 邮件服务器
+                smtpClient.Port = int.Parse(settings["Port"]!);
                 smtpClient.DeliveryMethod = SmtpDeliveryMethod.Network;
-                smtpClient.EnableSsl = true;
+                smtpClient.EnableSsl = bool.Parse(settings["EnableSsl"]!);
             
                 smtpClient.Send(email);
             }

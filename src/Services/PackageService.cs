@@ -7,6 +7,18 @@ using Microsoft.EntityFrameworkCore;
 
 namespace Apimanager_backend.Services
 {
+    public interface IPackageService
+    {
+        Task<PackageInfoDto> AddPackageAsync(AddPackageDto addPackageDto);
+        Task<PackageInfoDto> UpdatePackageAsync(int packageId, UpdatePackageDto updatePackageDto);
+        Task DeletePackageAsync(int packageId);
+        Task<List<PackageInfoDto>> GetAllPackagesAsync(int pageIndex, int pageSize, bool desc);
+        Task<PackageInfoDto> PackageInfoByIdAsync(int packageId);
+        Task<List<UserPackage>> GetUserPackagesAsync(int userId);
+        Task<UserPackage> AddUserPackageTimeAsync(int packageId, int userId, TimeSpan time, bool isAdmin);
+        Task<UserPackage> DecuteUserPackageTimeAsync(int packageId, int userId, TimeSpan time);
+    }
+
     public class PackageService : IPackageService
     {
 
@@ -60,7 +72,7 @@ namespace Apimanager_backend.Services
                 }
                 if (!isAdmin)
                 {
-                    userInfo.Balance -= packageInfo.Price * time.Days;
+                    userInfo.UsageBalance -= packageInfo.Price * time.Days;
                     apiContext.Users.Update(userInfo);
                 }
                 await apiContext.SaveChangesAsync();

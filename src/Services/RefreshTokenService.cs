@@ -3,6 +3,14 @@ using StackExchange.Redis;
 
 namespace Apimanager_backend.Services
 {
+    public interface IRefreshTokenService
+    {
+        Task<string> CreateRefereshTokenAsync(string userId);
+        Task<bool> ValidateRefreshTokenAsync(string userId, string refreshToken);
+        Task DeleterRefreshTokenAsync(string userId);
+        Task UpdateRefreshTokenAsync(string userId);
+    }
+
     public class RefreshTokenService : IRefreshTokenService
     {
         readonly IConnectionMultiplexer redis;

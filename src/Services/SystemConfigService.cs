@@ -1,10 +1,20 @@
 using Apimanager_backend.Data;
+using Apimanager_backend.Dtos;
 using Apimanager_backend.Exceptions;
 using Apimanager_backend.Models;
 using Microsoft.EntityFrameworkCore;
+using Newtonsoft.Json;
 
 namespace Apimanager_backend.Services
 {
+    public interface ISystemConfigService
+    {
+        Task<SystemConfig> UpdateSystemConfig(string configName, string configBody);
+        Task<SystemConfig> GetSystemConfig(string configName);
+        Task<List<SystemConfig>> GetAllSystemConfig();
+        Task<RegistConfigDto> GetRegistConfig();
+    }
+
     public class SystemConfigService: ISystemConfigService
     {
         private readonly ApiContext apiContext;
@@ -34,6 +44,11 @@ namespace Apimanager_backend.Services
             var configs=await apiContext.SystemConfigs.ToListAsync()?? throw new BaseException(5006, "配置不存在");
             return configs;
             
+        }
+        public async Task<RegistConfigDto> GetRegistConfig()
+        {
+            var config = await GetSystemConfig("Register");
+            return JsonConvert.DeserializeObject<RegistConfigDto>(config.ConfigBody)!;
         }
     }
 

@@ -6,6 +6,11 @@ using System.Text;
 
 namespace Apimanager_backend.Services
 {
+    public interface ITokenService
+    {
+        string GenerateAccessToken(string userId, List<UserRole> roles);
+    }
+
     public class TokenService : ITokenService
     {
         public readonly IConfiguration configuration;

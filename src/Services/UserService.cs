@@ -9,6 +9,16 @@ using StackExchange.Redis;
 
 namespace Apimanager_backend.Services
 {
+    public interface IUserService
+    {
+        Task SendResetPasswordEmailAsync(string email);
+        Task ResetPasswordAsync(string email, string code, string newPassword);
+        Task<UserInfoDto> GetUserAsync(int userId);
+        Task<UserInfoDto> UpdateUserAsync(int userId, UpdateUserDto user);
+        public Task<bool> IsUsernameExist(string username);
+        public Task<bool> IsEmailExist(string email);
+    }
+
     public class UserService: IUserService
 	{
 		private readonly ApiContext apiContext;
