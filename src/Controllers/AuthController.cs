@@ -120,9 +120,7 @@ namespace Apimanager_backend.Controllers
 		[Authorize(Roles = "User")]
 		public async Task<ActionResult<ResponseBase<Object>>> Logout()
 		{
-			// First throws if no claim has ValueType "userId". The match is on the claim's value
-			// type, not its type name.
-			var userId = User.Claims.First(x => x.ValueType == "userId").Value;
+			var userId = User.Claims.First(x => x.Type == "userId").Value;
 			await refreshTokenService.DeleterRefreshTokenAsync(userId);
 			var res = new ResponseBase<Object>(1000, "Success", null);
 			return Ok(res);

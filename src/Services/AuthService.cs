@@ -54,7 +54,7 @@ public class AuthService: IAuthService
         if (await _userService.IsEmailExist(email))
             throw new EmailExistException();
 
-        await _emailService.SendEmailAsync(email, "验证码", "【王中王】验证码：897523。 感谢你选择我们的服务。");
+        await _emailService.SendEmailAsync(email, "验证码", $"【王中王】验证码：{SysConfig.Code}。 感谢你选择我们的服务。");
     }
     public async Task<UserInfoDto> RegisterAsync(RegisterRequestDto dto)
     {

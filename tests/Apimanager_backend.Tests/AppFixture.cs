@@ -51,6 +51,21 @@ namespace Apimanager_backend.Tests
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", reply.Data.GetProperty("token").GetString());
             return (client, reply);
         }
+
+        public Task<Reply> AllowEmails(params string[] emails)
+        {
+            var body = JsonSerializer.Serialize(new { Code = "123456", InitialBalance = 100, AllowEmails = emails });
+            return Read(Admin.PostAsJsonAsync("api/SystemConfig/UpdateSystemConfig", new { configName = "Register", configBody = body }));
+        }
+
+        // Registers a user with role User, password "pass1" and email username@test.local; returns its id.
+        public async Task<int> NewUser(string username)
+        {
+            await AllowEmails($"{username}@test.local");
+            var reply = await Read(Factory.CreateClient().PostAsJsonAsync("api/Auth/Register",
+                new { username, email = $"{username}@test.local", password = "pass1", code = "123456" }));
+            return reply.Data.GetProperty("id").GetInt32();
+        }
     }
 
     [CollectionDefinition("app")]
