@@ -81,6 +81,8 @@ public class AdminService: IAdminService
         userEntity.CreatedTime = DateTime.UtcNow;
         userEntity.UpdatedTime = DateTime.UtcNow;
         userEntity.UsageBalance = (await _systemConfigService.GetRegistConfig()).InitialBalance;
+        userEntity.Roles = new List<UserRole>();
+        userEntity.Roles.Add(await _dbContext.UserRoles.FindAsync(user.Role));
 
         await _dbContext.Users.AddAsync(userEntity);
         await _dbContext.SaveChangesAsync();
