@@ -129,6 +129,10 @@ namespace Apimanager_backend.Services
 
         public async Task<List<PackageInfoDto>> GetAllPackagesAsync(int pageIndex,int pageSize,bool desc)
         {
+            if (pageIndex <= 0)
+                pageIndex = 1;
+            if (pageSize <= 0)
+                pageSize = 30;
             IQueryable<Apipackage> packageInfo = apiContext.Apipackages.Where(x => true).OrderBy(x=>x.Id);
             if (desc)
             {

@@ -94,6 +94,7 @@ namespace Apimanager_backend.Tests
             Assert.Equal(id, (await Read(user.GetAsync($"api/Package/GetPackageInfo?packageId={id}"))).Data.GetProperty("id").GetInt32());
             var page = (await Read(user.GetAsync("api/Package/GetPackageList?pageIndex=1&pageSize=1&desc=true"))).Data;
             Assert.Equal(1, page.GetArrayLength());
+            Assert.NotEqual(0, (await Read(user.GetAsync("api/Package/GetPackageList"))).Data.GetArrayLength());
             var unknown = await Read(user.GetAsync("api/Package/GetPackageInfo?packageId=99999"));
             Assert.Equal((404, 4004), (unknown.Status, unknown.Code));
         }
