@@ -14,8 +14,9 @@ fi
 mysqladmin ping >/dev/null 2>&1 || service mariadb start
 redis-cli ping >/dev/null 2>&1 || redis-server --daemonize yes --bind 127.0.0.1
 # The mail sink stands in for a real mail server: every message sent is printed to this log.
-(exec 3<>/dev/tcp/127.0.0.1/2525) 2>/dev/null ||
+if ! (exec 3<>/dev/tcp/127.0.0.1/2525) 2>/dev/null; then
   nohup /usr/bin/python3 -u -m aiosmtpd -n -l 127.0.0.1:2525 >>/tmp/apimanager-mail.log 2>&1 &
+fi
 
 mysql -e "CREATE USER IF NOT EXISTS 'apimanager'@'localhost' IDENTIFIED BY 'apimanager';
           CREATE USER IF NOT EXISTS 'apimanager'@'127.0.0.1' IDENTIFIED BY 'apimanager';
