@@ -53,7 +53,7 @@ public class AdminService: IAdminService
         if (pageSize <= 0)
             pageSize = 30;
         
-        var users = await _dbContext.Users.Skip((page - 1) * pageSize)
+        var users = await (desc ? _dbContext.Users.OrderByDescending(user => user.Id) : _dbContext.Users.OrderBy(user => user.Id)).Skip((page - 1) * pageSize)
             .Take(pageSize)
             .ToListAsync();
         
@@ -101,7 +101,7 @@ public class AdminService: IAdminService
         var user = await _dbContext.Users.FindAsync(userId) ?? throw new UserNotFoundException();
         
         _mapper.Map(dto, user);
-        user.UpdatedTime = DateTime.Now;
+        user.UpdatedTime = DateTime.UtcNow;
         
         await _dbContext.SaveChangesAsync();
         return _mapper.Map<UserInfoDto>(user);

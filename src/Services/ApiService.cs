@@ -91,7 +91,7 @@ public class ApiService: IApiService
         if (pageSize <= 0)
             pageSize = 30;
         
-        var apis = await _dbContext.Apis.Skip((pageIndex - 1) * pageSize)
+        var apis = await (desc ? _dbContext.Apis.OrderByDescending(api => api.Id) : _dbContext.Apis.OrderBy(api => api.Id)).Skip((pageIndex - 1) * pageSize)
             .Take(pageSize)
             .ToListAsync();
 

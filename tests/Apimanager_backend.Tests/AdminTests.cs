@@ -19,9 +19,10 @@ namespace Apimanager_backend.Tests
         public async Task UserListGivesAPage()
         {
             await app.NewUser("page1");
-            await app.NewUser("page2");
+            var newest = await app.NewUser("page2");
             var page = (await Read(app.Admin.GetAsync("api/Admin/UserList?pageIndex=1&pageSize=2&desc=true"))).Data;
             Assert.Equal(2, page.GetArrayLength());
+            Assert.Equal(newest, page[0].GetProperty("id").GetInt32());
             Assert.True(page[0].GetProperty("id").GetInt32() > page[1].GetProperty("id").GetInt32());
         }
 

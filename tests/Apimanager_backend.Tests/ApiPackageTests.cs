@@ -46,9 +46,11 @@ namespace Apimanager_backend.Tests
         public async Task ApiListGivesAPage()
         {
             await AddApi("list1");
-            await AddApi("list2");
+            var newest = await AddApi("list2");
             var page = (await Read(app.Admin.GetAsync("api/Apis/ApiList?pageIndex=1&pageSize=1"))).Data;
             Assert.Equal(1, page.GetArrayLength());
+            var descending = (await Read(app.Admin.GetAsync("api/Apis/ApiList?pageIndex=1&pageSize=1&desc=true"))).Data;
+            Assert.Equal(newest, descending[0].GetProperty("id").GetInt32());
         }
 
         [Fact]
