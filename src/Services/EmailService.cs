@@ -42,6 +42,7 @@ public class EmailService: IEmailService
         catch (Exception)
         {
             await Console.Out.WriteLineAsync(@$"[WARN]Email sent failed, please check the Email address.\n[INFO] subject: 【{subject}】 \n[INFO] toEmail: 【{toEmail}】");
+            throw;
         }
     }
 }

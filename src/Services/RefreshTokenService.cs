@@ -31,7 +31,7 @@ namespace Apimanager_backend.Services
         public async Task DeleterRefreshTokenAsync(string userId)
         {
             var bOk = await redis.GetDatabase(DbIndex).KeyDeleteAsync(userId);
-            if (!bOk)
+            if (!bOk && await redis.GetDatabase(DbIndex).KeyExistsAsync(userId))
                 throw new BaseException(1006, "Service unavailable");
         }
 
