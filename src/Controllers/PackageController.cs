@@ -97,7 +97,7 @@ namespace Apimanager_backend.Controllers
         public async Task<ActionResult<ResponseBase<List<UserPackage>>>> GetUserPackageList(int pageIndex, int pageSize, bool desc)
         {
             var userId = User.Claims.First(x => x.Type == "userId").Value;
-            var p = await packageService.GetUserPackagesAsync(int.Parse(userId));
+            var p = await packageService.GetUserPackagesAsync(int.Parse(userId), pageIndex, pageSize, desc);
             ResponseBase<List<UserPackage>> r = new(p);
             return Ok(r);
         }
@@ -106,7 +106,7 @@ namespace Apimanager_backend.Controllers
         [Authorize(Roles = "Admin")]
         public async Task<ActionResult<ResponseBase<List<UserPackage>>>> GetUserPackageListAdmin(int userId, int pageIndex, int pageSize, bool desc)
         {
-            var p = await packageService.GetUserPackagesAsync(userId);
+            var p = await packageService.GetUserPackagesAsync(userId, pageIndex, pageSize, desc);
             ResponseBase<List<UserPackage>> r = new(p);
             return Ok(r);
         }

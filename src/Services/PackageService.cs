@@ -14,7 +14,7 @@ namespace Apimanager_backend.Services
         Task DeletePackageAsync(int packageId);
         Task<List<PackageInfoDto>> GetAllPackagesAsync(int pageIndex, int pageSize, bool desc);
         Task<PackageInfoDto> PackageInfoByIdAsync(int packageId);
-        Task<List<UserPackage>> GetUserPackagesAsync(int userId);
+        Task<List<UserPackage>> GetUserPackagesAsync(int userId, int pageIndex, int pageSize, bool desc);
         Task<UserPackage> AddUserPackageTimeAsync(int packageId, int userId, TimeSpan time, bool isAdmin);
         Task<UserPackage> DecuteUserPackageTimeAsync(int packageId, int userId, TimeSpan time);
     }
@@ -143,10 +143,15 @@ namespace Apimanager_backend.Services
             return mapper.Map<List<PackageInfoDto>>(packageInfos);
         }
 
-        public async Task<List<UserPackage>> GetUserPackagesAsync(int userId)
+        public async Task<List<UserPackage>> GetUserPackagesAsync(int userId, int pageIndex, int pageSize, bool desc)
         {
 
-            var userPackages = await apiContext.UserPackages.Where(x => x.UserId == userId).ToListAsync();
+            if (pageIndex <= 0)
+                pageIndex = 1;
+            if (pageSize <= 0)
+                pageSize = 30;
+            var query = apiContext.UserPackages.Where(x => x.UserId == userId);
+            var userPackages = await (desc ? query.OrderByDescending(x => x.Id) : query.OrderBy(x => x.Id)).Skip((pageIndex - 1) * pageSize).Take(pageSize).ToListAsync();
             
             return userPackages;
         }
